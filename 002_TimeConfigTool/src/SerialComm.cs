@@ -46,10 +46,12 @@ namespace TimeConfigTool
             END,
         }
         /// <summary>
-        /// Mode and State are written from the DataReceived thread and read from the dispatcher
-        /// timer thread without locking.
+        /// Mode and State are read and written from the DataReceived thread and from the
+        /// dispatcher timer thread, each holding commLock.
         /// </summary>
         private CommMode Mode = CommMode.Master_ENQ;
+        //受信処理とリトライタイマー処理の排他用
+        private readonly object commLock = new object();
 
         //T1待ち(ENQシーケンス)
         private const int TIMEOUT_TA2 = 500;
@@ -154,7 +156,10 @@ namespace TimeConfigTool
                     serialPort.DataReceived += new SerialDataReceivedEventHandler(
                         (sender, e) =>
                         {
-                            DataReceived();
+                            lock (this.commLock)
+                            {
+                                DataReceived();
+                            }
                         });
                     // With IsConnect false, ctlCommWrite in Master_ENQ sends ENQ and sets
                     // IsConnect true, so a timer retry resends ENQ the same way.
@@ -274,22 +279,26 @@ namespace TimeConfigTool
             var str = Mode.ToString();
             try
             {
-                if (!serialPort.IsOpen)
+                if (serialPort?.IsOpen != true)
                 {
-                    // The port closes on another thread, so a late event can arrive after Close
-                    // and is ignored here.
+                    // The port closes and is set to null on another thread, so a late event can
+                    // arrive after that and is ignored here.
                     return;
                 }
                 // 受信バイト数
                 int count = serialPort.BytesToRead;
+                // An earlier event may already have read these bytes, so an empty event is
+                // ignored like a late one.
+                if (count == 0)
+                {
+                    return;
+                }
                 // 受信バッファ
                 byte[] inputData = new byte[count];
 
                 // データを受信する
                 serialPort.Read(inputData, 0, count);
 
-                // A read of zero bytes leaves inputData empty, and the inputData[0] checks throw
-                // IndexOutOfRangeException, which the general catch reports as a receive failure.
                 switch (Mode)
                 {
                     // Only the first byte of a chunk is looked at; any other byte ends no state,
@@ -495,7 +504,7 @@ namespace TimeConfigTool
 
             try
             {
-                if (!serialPort.IsOpen)
+                if (serialPort?.IsOpen != true)
                 {
                     IsError = true;
                     return;
@@ -540,7 +549,7 @@ namespace TimeConfigTool
         {
             try
             {
-                if (!serialPort.IsOpen)
+                if (serialPort?.IsOpen != true)
                 {
                     IsError = true;
                     return;
@@ -704,48 +713,53 @@ namespace TimeConfigTool
         private void InitTimer()
         {
             // DispatcherTimers tick on the thread that built this instance, so it must be built on
-            // the UI thread; Tick handlers then run there alongside the serial threads.
+            // the UI thread; Tick handlers then run there alongside the serial threads, and the
+            // retry tick holds commLock like DataReceived.
             reqTimer = new DispatcherTimer();
             commTimer = new DispatcherTimer();
             reqTimer.Tick += new EventHandler((sender, e) =>
             {
-                if (reqTimer.IsEnabled)
+                lock (this.commLock)
                 {
-                    reqTimer.Stop();
-                }
-                // リトライ回数をオーバー
-                if (RetryCount > RETRY_N1)
-                {
-                    ErrText = Resource.Properties.Resources.Msg_ProcessingFailed;
-                    IsError = true;
-                    return;
-                }
-                switch (Mode)
-                {
-                    // ENQ送信時
-                    case CommMode.Master_ENQ:
-                        RetryCount++;
-                        ctlCommWrite(IsConnect);
-                        break;
-                    // テキスト送信時
-                    case CommMode.Master_Text:
-                        // データの送信
-                        DataWrite(inTextData);
-                        // The counter goes up after the resend here but before the resend in the
-                        // ENQ case; either way the limit check sits at the top of the next tick.
-                        RetryCount++;
-                        break;
-                    case CommMode.Slave_ENQ:
-                    case CommMode.Slave_Text:
-                        ErrText = Resource.Properties.Resources.Err_NoResponse;
+                    if (reqTimer.IsEnabled)
+                    {
+                        reqTimer.Stop();
+                    }
+                    // リトライ回数をオーバー
+                    if (RetryCount > RETRY_N1)
+                    {
+                        ErrText = Resource.Properties.Resources.Msg_ProcessingFailed;
                         IsError = true;
-                        break;
-                    // ENQ送信待機時
-                    case CommMode.Master_ENQ_WAIT:
-                        ctlCommWrite(IsConnect);
-                        break;
-                    default:
-                        break;
+                        return;
+                    }
+                    switch (Mode)
+                    {
+                        // ENQ送信時
+                        case CommMode.Master_ENQ:
+                            RetryCount++;
+                            ctlCommWrite(IsConnect);
+                            break;
+                        // テキスト送信時
+                        case CommMode.Master_Text:
+                            // データの送信
+                            DataWrite(inTextData);
+                            // The counter goes up after the resend here but before the resend in
+                            // the ENQ case; either way the limit check sits at the top of the next
+                            // tick.
+                            RetryCount++;
+                            break;
+                        case CommMode.Slave_ENQ:
+                        case CommMode.Slave_Text:
+                            ErrText = Resource.Properties.Resources.Err_NoResponse;
+                            IsError = true;
+                            break;
+                        // ENQ送信待機時
+                        case CommMode.Master_ENQ_WAIT:
+                            ctlCommWrite(IsConnect);
+                            break;
+                        default:
+                            break;
+                    }
                 }
             });
             commTimer.Tick += new EventHandler((sender, e) =>

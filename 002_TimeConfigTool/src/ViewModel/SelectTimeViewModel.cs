@@ -183,10 +183,12 @@ namespace TimeConfigTool.ViewModel
             }
             else
             {
-                // Null, empty or unparsable input falls back to the current time.
-                SelectedHour = Hour?.FirstOrDefault(x => x == DateTime.Now.Hour.ToString().PadLeft(2, '0'));
-                SelectedMinute = Minute?.FirstOrDefault(x => x == DateTime.Now.Minute.ToString().PadLeft(2, '0'));
-                SelectedSecond = Second?.FirstOrDefault(x => x == DateTime.Now.Second.ToString().PadLeft(2, '0'));
+                // Null, empty or unparsable input falls back to the current time, read once so the
+                // three parts come from the same instant.
+                DateTime now = DateTime.Now;
+                SelectedHour = Hour?.FirstOrDefault(x => x == now.Hour.ToString().PadLeft(2, '0'));
+                SelectedMinute = Minute?.FirstOrDefault(x => x == now.Minute.ToString().PadLeft(2, '0'));
+                SelectedSecond = Second?.FirstOrDefault(x => x == now.Second.ToString().PadLeft(2, '0'));
             }
         }
         #endregion
