@@ -143,7 +143,7 @@ namespace TimeConfigTool.ViewModel
             get
             {
                 if (this.cancel != null) { return this.cancel; }
-                return this.cancel = new RelayCommand(DoCancelk);
+                return this.cancel = new RelayCommand(DoCancel);
             }
         }
 
@@ -169,7 +169,7 @@ namespace TimeConfigTool.ViewModel
         /// <summary>
         /// Cancelボタン押下
         /// </summary>
-        private void DoCancelk()
+        private void DoCancel()
         {
             // The owner's SelectedDate is left as it was.
             this.Owner.DialogResult = false;

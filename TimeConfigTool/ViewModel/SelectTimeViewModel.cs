@@ -231,7 +231,7 @@ namespace TimeConfigTool.ViewModel
             get
             {
                 if (this.cancel != null) { return this.cancel; }
-                return this.cancel = new RelayCommand(DoCancelk);
+                return this.cancel = new RelayCommand(DoCancel);
             }
         }
 
@@ -257,7 +257,7 @@ namespace TimeConfigTool.ViewModel
         /// <summary>
         /// Cancelボタン押下
         /// </summary>
-        private void DoCancelk()
+        private void DoCancel()
         {
             // SelectedTime on the owner is left unchanged.
             this.Owner.DialogResult = false;
