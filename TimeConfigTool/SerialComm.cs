@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Ports;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Windows;
 using System.Windows.Threading;
 using System.Threading.Tasks;
@@ -146,7 +145,7 @@ namespace TimeConfigTool
                 {
                     // ポートの初期化
                     serialPort = new SerialPort(comPort, 9600, Parity.Even, 8, StopBits.One);
-                    // 通信タイムアウトを500mmに設定
+                    // 通信タイムアウトを500msに設定
                     serialPort.ReadTimeout = TIMEOUT_TA2;
                     // Write timeouts show up in the send methods as TimeoutException and set
                     // IsError there.
@@ -274,9 +273,6 @@ namespace TimeConfigTool
         /// </summary>
         public void DataReceived()
         {
-            // swatch and str are not read in the shown code.
-            var swatch = Stopwatch.StartNew();
-            var str = Mode.ToString();
             try
             {
                 if (serialPort?.IsOpen != true)
@@ -510,7 +506,7 @@ namespace TimeConfigTool
                     return;
                 }
                 // データ送信
-                serialPort.Write(text.ToArray(), 0, text.ToArray().Length);
+                serialPort.Write(text.ToArray(), 0, text.Count);
 
                 // The timer is not restarted when already running, so a resend after NAK keeps the
                 // remaining interval.

@@ -190,7 +190,7 @@ namespace TimeConfigTool.ViewModel
             {
                 // 0xF060 is SC_CLOSE and 1 is MF_GRAYED, so this greys the Close item and the
                 // title-bar close button. The result is not used.
-                bool rslt = EnableMenuItem(hMenu, 0xF060, 0x00000001);
+                EnableMenuItem(hMenu, 0xF060, 0x00000001);
             }
         }
 

@@ -154,7 +154,7 @@ namespace TimeConfigTool.ViewModel
             this.Owner = owner;
 
             //時の選択肢
-            foreach (int i in Enumerable.Range(0, 24).ToArray())
+            foreach (int i in Enumerable.Range(0, 24))
             {
                 // Two-digit labels "00" to "23". Every lookup below pads the same way, e.g. 7
                 // becomes "07".
@@ -162,7 +162,7 @@ namespace TimeConfigTool.ViewModel
             }
 
             //分、秒の選択肢
-            foreach (int i in Enumerable.Range(0, 60).ToArray())
+            foreach (int i in Enumerable.Range(0, 60))
             {
                 // Minutes and seconds share the range "00" to "59".
                 Minute.Add(i.ToString().PadLeft(2, '0'));
@@ -278,7 +278,7 @@ namespace TimeConfigTool.ViewModel
             {
                 // 0xF060 is SC_CLOSE and 1 is MF_GRAYED, so this greys the Close item and the
                 // title-bar close button. The result is not used.
-                bool rslt = EnableMenuItem(hMenu, 0xF060, 0x00000001);
+                EnableMenuItem(hMenu, 0xF060, 0x00000001);
             }
         }
 
